@@ -32,6 +32,12 @@ namespace IPADDemo.Tests
 
         public string Screen { get { return screen.ToString(); } }
 
+        // lines in a row on the pad's screen
+        public static string Lines(params string[] shown)
+        {
+            return "IPAD " + string.Join(Environment.NewLine + "IPAD ", shown) + Environment.NewLine;
+        }
+
         public Control Find(string name)
         {
             return Form.Controls.Find(name, true)[0];
