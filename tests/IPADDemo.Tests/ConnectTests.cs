@@ -1,4 +1,7 @@
 using System.IO;
+using System.Reflection;
+using IPADLib;
+using UsbApp;
 using Xunit;
 
 namespace IPADDemo.Tests
@@ -24,6 +27,14 @@ namespace IPADDemo.Tests
                 sim.Until(() => sim.Text("lbl_prod") == "IPAD 100" && sim.Find("b_start").Enabled);
                 Assert.False(sim.Find("gb_sig").Visible);
                 Assert.Equal("Authenticated", sim.Text("ls_notauth"));
+
+                // another USB device is removed: the pad stays connected as it is
+                object monitor = typeof(IPADSim1).GetField("devmon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sim.Form);
+                string shown = sim.Screen;
+                ((DeviceRemovedEventHandler)monitor.GetType().GetField("DeviceRemovedEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(monitor))
+                    (monitor, new DeviceMonitorEventArgs { device = "another device" });
+                Assert.Equal(shown, sim.Screen);
+                Assert.True(sim.Find("b_start").Enabled);
             }
         }
     }

@@ -1024,6 +1024,8 @@ namespace UsbApp
                     ClearForm();
                 }
             }
+            if (pp != null)
+                return;         // another device was removed: the pad is still connected
             b_stop.Enabled = false;
             b_start.Enabled = false;
 
