@@ -39,8 +39,8 @@ namespace UsbApp
         private System.Windows.Forms.RadioButton rb_normal;
         private System.Windows.Forms.RadioButton rb_retry;
         private System.Windows.Forms.RadioButton rb_invalid;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.GroupBox mp_box;
+        private System.Windows.Forms.Button b_clear;
+        private System.Windows.Forms.GroupBox gb_pinblock;
         private System.Windows.Forms.Label lbl_cardtype;
         private System.Windows.Forms.Label label16;
         private System.Windows.Forms.Label lbl_fwversion;
@@ -61,7 +61,7 @@ namespace UsbApp
         private System.Windows.Forms.Label label7;
         private System.Windows.Forms.Button btnReconnect;
         private System.Windows.Forms.Label label19;
-        private System.Windows.Forms.Label ls_notauth;
+        private System.Windows.Forms.Label lbl_notauth;
         private System.Windows.Forms.Label lbl_etrk3;
         private System.Windows.Forms.Label lbl_mp1;
         private System.Windows.Forms.Label lbl_msrksn;
@@ -75,7 +75,7 @@ namespace UsbApp
         private System.Windows.Forms.GroupBox gb_sig;
         private System.Windows.Forms.Button b_sigcap;
         private Panel sigpanel;
-        private Button button2;
+        private Button b_manual;
         private Bitmap sigarea;
         protected override void Dispose( bool disposing )
         {
@@ -107,7 +107,7 @@ namespace UsbApp
             this.b_start = new System.Windows.Forms.Button();
             this.b_stop = new System.Windows.Forms.Button();
             this.gb_devinfo = new System.Windows.Forms.GroupBox();
-            this.ls_notauth = new System.Windows.Forms.Label();
+            this.lbl_notauth = new System.Windows.Forms.Label();
             this.lbl_sessionState = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
             this.lbl_error = new System.Windows.Forms.Label();
@@ -135,7 +135,7 @@ namespace UsbApp
             this.label10 = new System.Windows.Forms.Label();
             this.label11 = new System.Windows.Forms.Label();
             this.lbl_trk1 = new System.Windows.Forms.Label();
-            this.button1 = new System.Windows.Forms.Button();
+            this.b_clear = new System.Windows.Forms.Button();
             this.lbl_epb = new System.Windows.Forms.Label();
             this.label12 = new System.Windows.Forms.Label();
             this.label13 = new System.Windows.Forms.Label();
@@ -143,11 +143,11 @@ namespace UsbApp
             this.rb_normal = new System.Windows.Forms.RadioButton();
             this.rb_retry = new System.Windows.Forms.RadioButton();
             this.rb_invalid = new System.Windows.Forms.RadioButton();
-            this.mp_box = new System.Windows.Forms.GroupBox();
+            this.gb_pinblock = new System.Windows.Forms.GroupBox();
             this.rb_bank = new System.Windows.Forms.RadioButton();
             this.rb_retail = new System.Windows.Forms.RadioButton();
             this.groupBox5 = new System.Windows.Forms.GroupBox();
-            this.button2 = new System.Windows.Forms.Button();
+            this.b_manual = new System.Windows.Forms.Button();
             this.rb_declined = new System.Windows.Forms.RadioButton();
             this.label26 = new System.Windows.Forms.Label();
             this.label30 = new System.Windows.Forms.Label();
@@ -159,7 +159,7 @@ namespace UsbApp
             this.gb_usbinfo.SuspendLayout();
             this.gb_devinfo.SuspendLayout();
             this.groupBox2.SuspendLayout();
-            this.mp_box.SuspendLayout();
+            this.gb_pinblock.SuspendLayout();
             this.groupBox5.SuspendLayout();
             this.groupBox3.SuspendLayout();
             this.gb_sig.SuspendLayout();
@@ -319,7 +319,7 @@ namespace UsbApp
             // 
             // gb_devinfo
             // 
-            this.gb_devinfo.Controls.Add(this.ls_notauth);
+            this.gb_devinfo.Controls.Add(this.lbl_notauth);
             this.gb_devinfo.Controls.Add(this.lbl_sessionState);
             this.gb_devinfo.Controls.Add(this.label7);
             this.gb_devinfo.Controls.Add(this.lbl_error);
@@ -335,14 +335,14 @@ namespace UsbApp
             this.gb_devinfo.TabStop = false;
             this.gb_devinfo.Text = "Device Info";
             // 
-            // ls_notauth
+            // lbl_notauth
             // 
-            this.ls_notauth.AutoSize = true;
-            this.ls_notauth.Location = new System.Drawing.Point(9, 59);
-            this.ls_notauth.Name = "ls_notauth";
-            this.ls_notauth.Size = new System.Drawing.Size(46, 13);
-            this.ls_notauth.TabIndex = 37;
-            this.ls_notauth.Text = "NotAuth";
+            this.lbl_notauth.AutoSize = true;
+            this.lbl_notauth.Location = new System.Drawing.Point(9, 59);
+            this.lbl_notauth.Name = "lbl_notauth";
+            this.lbl_notauth.Size = new System.Drawing.Size(46, 13);
+            this.lbl_notauth.TabIndex = 37;
+            this.lbl_notauth.Text = "NotAuth";
             // 
             // lbl_sessionState
             // 
@@ -652,17 +652,17 @@ namespace UsbApp
             this.lbl_trk1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.toolTip1.SetToolTip(this.lbl_trk1, "MSR Track data (masked for financial cards)");
             // 
-            // button1
+            // b_clear
             // 
-            this.button1.ForeColor = System.Drawing.Color.Black;
-            this.button1.Location = new System.Drawing.Point(102, 72);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 20;
-            this.button1.Text = "Clear";
-            this.toolTip1.SetToolTip(this.button1, "Clear all data on this form");
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.b_clear);
+            this.b_clear.ForeColor = System.Drawing.Color.Black;
+            this.b_clear.Location = new System.Drawing.Point(102, 72);
+            this.b_clear.Name = "b_clear";
+            this.b_clear.Size = new System.Drawing.Size(75, 23);
+            this.b_clear.TabIndex = 20;
+            this.b_clear.Text = "Clear";
+            this.toolTip1.SetToolTip(this.b_clear, "Clear all data on this form");
+            this.b_clear.UseVisualStyleBackColor = true;
+            this.b_clear.Click += new System.EventHandler(this.b_clear_Click);
             // 
             // lbl_epb
             // 
@@ -751,20 +751,20 @@ namespace UsbApp
             this.toolTip1.SetToolTip(this.rb_invalid, "Wrong PIN, 3 tries, Invalid PIN");
             this.rb_invalid.UseVisualStyleBackColor = true;
             // 
-            // mp_box
+            // gb_pinblock
             // 
-            this.mp_box.BackColor = System.Drawing.Color.SlateGray;
-            this.mp_box.Controls.Add(this.label12);
-            this.mp_box.Controls.Add(this.lbl_ksn);
-            this.mp_box.Controls.Add(this.label13);
-            this.mp_box.Controls.Add(this.lbl_epb);
-            this.mp_box.ForeColor = System.Drawing.Color.White;
-            this.mp_box.Location = new System.Drawing.Point(12, 153);
-            this.mp_box.Name = "mp_box";
-            this.mp_box.Size = new System.Drawing.Size(386, 46);
-            this.mp_box.TabIndex = 23;
-            this.mp_box.TabStop = false;
-            this.mp_box.Text = "Transaction Pin Block";
+            this.gb_pinblock.BackColor = System.Drawing.Color.SlateGray;
+            this.gb_pinblock.Controls.Add(this.label12);
+            this.gb_pinblock.Controls.Add(this.lbl_ksn);
+            this.gb_pinblock.Controls.Add(this.label13);
+            this.gb_pinblock.Controls.Add(this.lbl_epb);
+            this.gb_pinblock.ForeColor = System.Drawing.Color.White;
+            this.gb_pinblock.Location = new System.Drawing.Point(12, 153);
+            this.gb_pinblock.Name = "gb_pinblock";
+            this.gb_pinblock.Size = new System.Drawing.Size(386, 46);
+            this.gb_pinblock.TabIndex = 23;
+            this.gb_pinblock.TabStop = false;
+            this.gb_pinblock.Text = "Transaction Pin Block";
             // 
             // rb_bank
             // 
@@ -792,11 +792,11 @@ namespace UsbApp
             // 
             // groupBox5
             // 
-            this.groupBox5.Controls.Add(this.button2);
+            this.groupBox5.Controls.Add(this.b_manual);
             this.groupBox5.Controls.Add(this.rb_declined);
             this.groupBox5.Controls.Add(this.label26);
             this.groupBox5.Controls.Add(this.label30);
-            this.groupBox5.Controls.Add(this.button1);
+            this.groupBox5.Controls.Add(this.b_clear);
             this.groupBox5.Controls.Add(this.b_stop);
             this.groupBox5.Controls.Add(this.rb_invalid);
             this.groupBox5.Controls.Add(this.b_start);
@@ -810,17 +810,17 @@ namespace UsbApp
             this.groupBox5.TabStop = false;
             this.groupBox5.Text = "Transaction Simulation";
             // 
-            // button2
+            // b_manual
             // 
-            this.button2.ForeColor = System.Drawing.Color.Black;
-            this.button2.Location = new System.Drawing.Point(102, 99);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(75, 23);
-            this.button2.TabIndex = 23;
-            this.button2.Text = "Manual";
-            this.toolTip1.SetToolTip(this.button2, "Request Manual Card Entry");
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.b_manual.ForeColor = System.Drawing.Color.Black;
+            this.b_manual.Location = new System.Drawing.Point(102, 99);
+            this.b_manual.Name = "b_manual";
+            this.b_manual.Size = new System.Drawing.Size(75, 23);
+            this.b_manual.TabIndex = 23;
+            this.b_manual.Text = "Manual";
+            this.toolTip1.SetToolTip(this.b_manual, "Request Manual Card Entry");
+            this.b_manual.UseVisualStyleBackColor = true;
+            this.b_manual.Click += new System.EventHandler(this.b_manual_Click);
             // 
             // rb_declined
             // 
@@ -906,7 +906,7 @@ namespace UsbApp
             this.Controls.Add(this.gb_sig);
             this.Controls.Add(this.groupBox3);
             this.Controls.Add(this.groupBox5);
-            this.Controls.Add(this.mp_box);
+            this.Controls.Add(this.gb_pinblock);
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.gb_devinfo);
             this.Controls.Add(this.gb_usbinfo);
@@ -923,8 +923,8 @@ namespace UsbApp
             this.gb_devinfo.PerformLayout();
             this.groupBox2.ResumeLayout(false);
             this.groupBox2.PerformLayout();
-            this.mp_box.ResumeLayout(false);
-            this.mp_box.PerformLayout();
+            this.gb_pinblock.ResumeLayout(false);
+            this.gb_pinblock.PerformLayout();
             this.groupBox5.ResumeLayout(false);
             this.groupBox5.PerformLayout();
             this.groupBox3.ResumeLayout(false);
@@ -1188,11 +1188,11 @@ namespace UsbApp
             if ((e.DeviceSts & 0x40) != 0)
             {
                 // status not authentic
-                ls_notauth.Text = "Not Authenticated";
+                lbl_notauth.Text = "Not Authenticated";
             }
             else
             {
-                ls_notauth.Text = "Authenticated";
+                lbl_notauth.Text = "Authenticated";
             }
             if ((e.DeviceSts & 0x10) != 0)
             {
@@ -1398,7 +1398,7 @@ namespace UsbApp
             b_stop.Enabled = false;
             b_start.Enabled = true;
             b_sigcap.Enabled = true;
-            button2.Enabled = true;
+            b_manual.Enabled = true;
         }
 
         private void DisableButtons()
@@ -1406,7 +1406,7 @@ namespace UsbApp
             b_start.Enabled = false;
             b_sigcap.Enabled = false;
             b_stop.Enabled = true;
-            button2.Enabled = false;
+            b_manual.Enabled = false;
         }
 
         private void pp_GetMSRCompleteEvent(object sender, CardRequestCompleteEventArgs e)
@@ -1574,7 +1574,7 @@ namespace UsbApp
             }
         }
 
-        private void b_clear(object sender, System.EventArgs e)
+        private void b_clear_Click(object sender, System.EventArgs e)
         {
             ClearDataBlock();
         }
@@ -1689,7 +1689,7 @@ namespace UsbApp
             g.Dispose();
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void b_manual_Click(object sender, EventArgs e)
         {
             if (pp == null)
                 return;         // not connected

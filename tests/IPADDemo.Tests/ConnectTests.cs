@@ -17,7 +17,7 @@ namespace IPADDemo.Tests
                     new[] { sim.Text("lbl_mfg"), sim.Text("lbl_prod"), sim.Text("lbl_serial"), sim.Text("lbl_fwversion"), sim.Text("lbl_build") });
                 Assert.True(sim.Find("gb_sig").Visible);
                 Assert.Equal(new[] { "Idle", "Not Authenticated", "Device Tamper", "No PIN key" },
-                    new[] { sim.Text("lbl_devstate"), sim.Text("ls_notauth"), sim.Text("lbl_error"), sim.Text("lbl_nopinkey") });
+                    new[] { sim.Text("lbl_devstate"), sim.Text("lbl_notauth"), sim.Text("lbl_error"), sim.Text("lbl_nopinkey") });
 
                 string settings = File.ReadAllText(sim.Pad);
                 File.Delete(sim.Pad);
@@ -26,7 +26,7 @@ namespace IPADDemo.Tests
                 File.WriteAllText(sim.Pad, settings.Replace("IPAD 100SC", "IPAD 100").Replace("status 51", "status 00"));
                 sim.Until(() => sim.Text("lbl_prod") == "IPAD 100" && sim.Find("b_start").Enabled);
                 Assert.False(sim.Find("gb_sig").Visible);
-                Assert.Equal("Authenticated", sim.Text("ls_notauth"));
+                Assert.Equal("Authenticated", sim.Text("lbl_notauth"));
 
                 // another USB device is removed: the pad stays connected as it is
                 object monitor = typeof(IPADSim1).GetField("devmon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sim.Form);

@@ -31,8 +31,8 @@ namespace IPADDemo.Tests
         {
             using (Sim sim = new Sim("IPAD 100SC", "00", "manual 4111111111111111 2512", "pin 1234"))
             {
-                sim.Click("button2");
-                sim.Until(() => sim.Screen.Contains("IPAD Display MSG_THANKYOU") && sim.Find("button2").Enabled);
+                sim.Click("b_manual");
+                sim.Until(() => sim.Screen.Contains("IPAD Display MSG_THANKYOU") && sim.Find("b_manual").Enabled);
                 Assert.Contains(Sim.Lines("RequestManualCardData", "RequestPIN PIN_ENTRY", "Display MSG_THANKYOU"), sim.Screen);
                 Assert.Equal("Financial", sim.Text("lbl_cardtype"));
                 Assert.Equal(";4111110000001111=2512?", sim.Text("lbl_trk2"));

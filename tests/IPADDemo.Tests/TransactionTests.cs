@@ -81,7 +81,7 @@ namespace IPADDemo.Tests
             {
                 sim.Click("b_start");
                 sim.Until(() => sim.Text("lbl_trk1") != "");
-                sim.Click("button1");
+                sim.Click("b_clear");
                 Assert.All(new[] { "lbl_cardtype", "lbl_trk1", "lbl_trk2", "lbl_etrk1", "lbl_etrk2", "lbl_mp1", "lbl_msrksn" },
                     name => Assert.Equal("", sim.Text(name)));
             }
