@@ -1649,7 +1649,7 @@ namespace UsbApp
             Point startPoint = new Point(b[0], b[1]);
             for (int i = 2; i < b.Length; i += 2)
             {
-                Point endpoint = new Point((byte)(b[i]), (byte)(b[i + 1]));
+                Point endpoint = new Point(b[i], b[i + 1]);
                 if (endpoint.Y != 255 && startPoint.Y != 255)
                 {
                     g.DrawLine(p, startPoint, endpoint);
